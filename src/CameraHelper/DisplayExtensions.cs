@@ -1,0 +1,21 @@
+/*
+ * Converts a dp count to pixels by screen density, truncating any fraction; for example, 3 dp at
+ * density 1.5 gives 4.
+ */
+using Android.Content;
+using Android.Util;
+
+namespace TalvoLin.Droid.CameraHelper
+{
+	public static class DisplayExtensions
+	{
+		public static int DpToPixels(this int dp, Context context)
+		{
+			var metrics = context.Resources.DisplayMetrics;
+			float fpixels = TypedValue.ApplyDimension(ComplexUnitType.Dip, dp, metrics);
+			int pixels = (int)fpixels;
+			return pixels;
+		}
+	}
+
+}

@@ -1,0 +1,10 @@
+namespace TalvoLin.Droid.CameraHelper {
+    public enum SurfaceOrientation {
+        /// <summary>
+        /// Auto is the default value (0).
+        /// </summary>
+        Auto,
+        Portrait,
+        Landscape
+    }
+}
