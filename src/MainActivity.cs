@@ -12,6 +12,7 @@ using Android.Widget;
 using Android.Widget;
 using TalvoLin.Droid.Activities;
 using TalvoLin.Droid.Helpers;
+using TalvoLin.Context;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
@@ -181,7 +182,7 @@ namespace TalvoLin.Droid
             /// </summary>
             public const string ACTION_UPDATE_GUI = "com.talvolin.sys.BroadcastAction";
 
-            public override void OnReceive(Context context, Intent intent)
+            public override void OnReceive(Android.Content.Context context, Intent intent)
             {
                 // The "data" extra is shown as a long toast.
                 string data = intent.GetStringExtra("data");

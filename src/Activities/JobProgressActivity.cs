@@ -14,6 +14,8 @@ using Android.Views;
 using Android.Widget;
 using Android.Webkit;
 using TalvoLin.Droid.Helpers;
+using TalvoLin.Context;
+using TalvoLin.Droid.Retrofit.Models;
 using Newtonsoft.Json;
 using File = Java.IO.File;
 

@@ -7,6 +7,7 @@ using Android.Widget;
 using Android.Views;
 using Android.Content;
 using TalvoLin.Droid.Helpers;
+using TalvoLin.Context;
 using Android;
 using Android.Content.PM;
 using System.Threading.Tasks;

@@ -51,7 +51,7 @@ namespace TalvoLin.Droid.Activities
             {
                 if (!String.IsNullOrEmpty(result.Content))
                 {
-                    var jobs = JsonConvert.DeserializeObject<List<Helpers.Job>>(result.Content);
+                    var jobs = JsonConvert.DeserializeObject<List<TalvoLin.Context.Job>>(result.Content);
                     // A body of "null" deserializes to null, so it falls back to opening
                     // MainActivity with no extra.
                     if (jobs != null)

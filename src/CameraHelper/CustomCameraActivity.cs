@@ -516,7 +516,7 @@ namespace TalvoLin.Droid.CameraHelper
             // the larger, so the surface fills the space and overflows on one side. For example, a
             // 1280x720 preview in portrait is 720x1280; in 1080x1800 the ratios are 1.40625 and
             // 1.5, so Fit gives 1012x1800.
-            var scale = _request.LayoutMode == LayoutMode.Fit
+            var scale = _request.LayoutMode == LayoutMode.FitToParent
                 ? (heightRatio < widthRatio ? heightRatio : widthRatio)
                 : (heightRatio < widthRatio ? widthRatio : heightRatio);
 

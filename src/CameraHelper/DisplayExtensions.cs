@@ -9,7 +9,7 @@ namespace TalvoLin.Droid.CameraHelper
 {
 	public static class DisplayExtensions
 	{
-		public static int DpToPixels(this int dp, Context context)
+		public static int DpToPixels(this int dp, Android.Content.Context context)
 		{
 			var metrics = context.Resources.DisplayMetrics;
 			float fpixels = TypedValue.ApplyDimension(ComplexUnitType.Dip, dp, metrics);

@@ -89,7 +89,7 @@ namespace TalvoLin.Droid.Helpers
         /// <param name="data">Payload data</param>
         /// <param name="httpmethod">GET,POST,PUT,DELETE</param>
         /// <returns>isOK -> Is response a 422 error too, Content -> Error data passed from web API,StatusCode -> HTTP response code</returns>
-        public async Task<HttpClientResponse> Post(string method, Object data, HttpMethod httpmethod)
+        public async Task<HttpClientResponse> Post(string method, Object data, HttpMethod httpmethod = HttpMethod.Post)
         {
             // Unlike GetToken, nothing here catches exceptions, so a timeout
             // (TaskCanceledException) or a network error reaches the caller.

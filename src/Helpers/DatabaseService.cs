@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using SQLite;
+using TalvoLin.Context;
 using Android.Widget;
 using Newtonsoft.Json;
 using System.Diagnostics;
@@ -190,6 +191,16 @@ namespace TalvoLin.Droid.Helpers
             }
         }
  
+        /// <summary>
+        /// Saves the model with the lists it holds itself.
+        /// </summary>
+        public DbResponse UpdateEntryByModel(EntryTable model)
+        {
+            return UpdateEntryByModel(model,
+                string.IsNullOrEmpty(model.Images) ? null : JsonConvert.DeserializeObject<List<Asset>>(model.Images),
+                string.IsNullOrEmpty(model.Signatures) ? null : JsonConvert.DeserializeObject<List<Signature>>(model.Signatures));
+        }
+
         /// <summary>This is the function that is going to update the record with the data from the server. Function takes the staging.Id that was send send by server as
         /// argument and matches is it up with SyncedId value. SyncedId was updated in the local database when starting the service and sending new jobs to asset merchants.
         /// </summary>

@@ -16,7 +16,7 @@ using Android.App;
 using Android.App.Job;
 using Android.Content;
 using Android.Widget;
-using TalvoLin.Models;
+using TalvoLin.Context;
 using Microsoft.AppCenter.Crashes;
 using Newtonsoft.Json;
 using System.IO;

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using AppToll.Context;
+using TalvoLin.Droid.Helpers;
 using TalvoLin.Context;
 
 namespace TalvoLin.Droid.Retrofit.Models

@@ -1,4 +1,4 @@
-using AppToll.Context;
+using TalvoLin.Droid.Helpers;
 using System;
 
 namespace TalvoLin.Context

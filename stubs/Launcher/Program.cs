@@ -1,0 +1,15 @@
+// Stand-in for Android's launcher and the user's finger: starts the app's MainLauncher activity in
+// the Android stand-in host, reads one command a line from standard input and prints the screen
+// after each. Commands: type ID TEXT, tap ID, item ID N, check ID, seek ID N, menu ID,
+// dialog BUTTON-TEXT, draw ID X1 Y1 X2 Y2, back, wait, quit.
+using System;
+
+Android.Host.Launch(typeof(TalvoLin.Droid.MainActivity).Assembly);
+Console.Write(Android.Host.Screen());
+string line;
+while ((line = Console.ReadLine()) != null && line.Trim() != "quit")
+{
+    if (line.Trim().Length == 0) continue;
+    Console.WriteLine("> " + line.Trim());
+    Console.Write(Android.Host.Execute(line));
+}
