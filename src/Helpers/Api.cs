@@ -33,9 +33,12 @@ namespace TalvoLin.Droid.Helpers
         /// <summary>
         /// Base address for the relative endpoints used by Post and GetToken. The trailing slash
         /// makes a relative path such as "token" get appended instead of replacing the last path
-        /// segment.
+        /// segment. The settings FLEET_API_URL, PLATE_READER_URL and ADDRESS_LOOKUP_URL point the
+        /// calls at other hosts.
         /// </summary>
-        private const string url = "https://fleetapi.example/";
+        private static readonly string url = System.Environment.GetEnvironmentVariable("FLEET_API_URL") ?? "https://fleetapi.example/";
+        private static readonly string plateReaderUrl = System.Environment.GetEnvironmentVariable("PLATE_READER_URL") ?? "https://api.openalpr.com";
+        private static readonly string addressLookupUrl = System.Environment.GetEnvironmentVariable("ADDRESS_LOOKUP_URL") ?? "https://api.getAddress.io/";
 
         public enum HttpMethod
         {
@@ -218,7 +221,7 @@ namespace TalvoLin.Droid.Helpers
                 string soap = System.Convert.ToBase64String(bytes);
 
                 // Start an async request
-                var client = new RestClient("https://api.openalpr.com");
+                var client = new RestClient(plateReaderUrl);
 
                 RestRequest request = new RestRequest("v2/recognize_bytes?secret_key=YOUR_OPENALPR_SECRET_KEY&recognize_vehicle=0&country=" + country + "&return_image=0&topn=10", Method.POST);
                 request.AddHeader("Content-Type", "application/json");
@@ -247,7 +250,7 @@ namespace TalvoLin.Droid.Helpers
             {
                 // The postcode is trimmed and lowercased before going into the path, so " AB1 2CD
                 // " becomes "ab1 2cd". A null postcode throws here, is caught, and gives null.
-                var client = new RestClient("https://api.getAddress.io/find/" + postcode.Trim().ToLower() + "?api-key=YOUR_GETADDRESS_API_KEY");
+                var client = new RestClient(addressLookupUrl + "find/" + postcode.Trim().ToLower() + "?api-key=YOUR_GETADDRESS_API_KEY");
                 RestRequest request = new RestRequest("", Method.GET);
                 request.AddHeader("Content-Type", "application/json");
                 IRestResponse<PostcodeData> response = await client.ExecuteTaskAsync<PostcodeData>(request);

@@ -19,8 +19,11 @@ namespace TalvoLin.Droid.Helpers
         {
             try
             {
-                var storageCredentials = new StorageCredentials("YOUR_STORAGE_ACCOUNT", "YOUR_STORAGE_ACCOUNT_KEY");
-                var storageAccount = new CloudStorageAccount(storageCredentials, useHttps: true);
+                // The settings STORAGE_ACCOUNT, STORAGE_ACCOUNT_KEY and STORAGE_BLOB_URL point the
+                // upload at another storage account and host.
+                var storageCredentials = new StorageCredentials(System.Environment.GetEnvironmentVariable("STORAGE_ACCOUNT") ?? "YOUR_STORAGE_ACCOUNT", System.Environment.GetEnvironmentVariable("STORAGE_ACCOUNT_KEY") ?? "YOUR_STORAGE_ACCOUNT_KEY");
+                var blobUrl = System.Environment.GetEnvironmentVariable("STORAGE_BLOB_URL");
+                var storageAccount = blobUrl == null ? new CloudStorageAccount(storageCredentials, useHttps: true) : new CloudStorageAccount(storageCredentials, new Uri(blobUrl), null, null, null);
                 var cloudBlobClient = storageAccount.CreateCloudBlobClient();
 
                 SharedAccessAccountPolicy policy = new SharedAccessAccountPolicy()

@@ -37,12 +37,31 @@ namespace Android
             public override void Send(SendOrPostCallback d, object state) => Run(() => d(state));
         }
 
+        /// <summary>Counts the app's HTTP requests in flight, so Wait lets them answer.</summary>
+        class HttpWatch : IObserver<System.Diagnostics.DiagnosticListener>, IObserver<KeyValuePair<string, object>>
+        {
+            public static int Active;
+            public void OnNext(System.Diagnostics.DiagnosticListener l)
+            {
+                if (l.Name == "HttpHandlerDiagnosticListener") l.Subscribe(this, (name, a, b) => true);
+            }
+            public void OnNext(KeyValuePair<string, object> e)
+            {
+                if (e.Key == "System.Net.Http.HttpRequestOut.Start") Interlocked.Increment(ref Active);
+                else if (e.Key == "System.Net.Http.HttpRequestOut.Stop") Interlocked.Decrement(ref Active);
+            }
+            public void OnCompleted() { }
+            public void OnError(Exception e) { }
+        }
+        static IDisposable watch;
+
         public static bool OnUiThread => Thread.CurrentThread == ui;
 
         /// <summary>Starts the UI thread and the app's launcher activity.</summary>
         public static void Launch(Assembly app)
         {
             App = app;
+            watch ??= System.Diagnostics.DiagnosticListener.AllListeners.Subscribe(new HttpWatch());
             queue?.CompleteAdding();
             Stack.Clear(); Dialogs.Clear(); Toasts.Clear(); Errors.Clear();
             lock (Granted) Granted.Clear();
@@ -98,7 +117,7 @@ namespace Android
                 ThreadPool.GetMaxThreads(out var max, out _);
                 ThreadPool.GetAvailableThreads(out var free, out _);
                 bool idle = Volatile.Read(ref busy) == 0 && max - free <= baseline && ThreadPool.PendingWorkItemCount == 0
-                    && Android.App.Job.JobScheduler.Running == 0;
+                    && Android.App.Job.JobScheduler.Running == 0 && Volatile.Read(ref HttpWatch.Active) == 0;
                 quiet = idle ? quiet + 1 : 0;
             }
         }

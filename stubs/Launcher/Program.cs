@@ -4,6 +4,8 @@
 // dialog BUTTON-TEXT, draw ID X1 Y1 X2 Y2, back, wait, quit.
 using System;
 
+// The outside servers' stand-ins run on loopback unless the settings point elsewhere.
+if (Environment.GetEnvironmentVariable("FLEET_API_URL") == null) TalvoLin.Stubs.Services.Start();
 Android.Host.Launch(typeof(TalvoLin.Droid.MainActivity).Assembly);
 Console.Write(Android.Host.Screen());
 string line;
