@@ -187,6 +187,8 @@ namespace TalvoLin.Droid
                 // The "data" extra is shown as a long toast.
                 string data = intent.GetStringExtra("data");
                 Toast.MakeText(context, data, ToastLength.Long).Show();
+                // The synced entries are cleared and the job list is read again with the uploads.
+                context.StartActivity(typeof(SyncedActivity));
             }
         }
 

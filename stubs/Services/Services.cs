@@ -1,6 +1,6 @@
 // Starts the stand-ins for the app's outside servers on loopback, in one small web server:
 // the fleet API (FleetApi.cs), the address lookup (AddressLookup.cs) and the plate reader
-// (PlateReader.cs), and points the app's settings at them.
+// (PlateReader.cs), with blob storage on azurite (Storage.cs), and points the app's settings at them.
 using System;
 using System.Linq;
 using Microsoft.AspNetCore.Builder;
@@ -23,6 +23,7 @@ namespace TalvoLin.Stubs
             FleetApi.Map(app);
             AddressLookup.Map(app);
             PlateReader.Map(app);
+            Storage.Start();
             app.StartAsync().Wait();
             var address = app.Services.GetRequiredService<IServer>().Features.Get<IServerAddressesFeature>().Addresses.First().TrimEnd('/') + "/";
             Environment.SetEnvironmentVariable("FLEET_API_URL", address);

@@ -1,0 +1,50 @@
+using System.Linq;
+using TalvoLin.Droid.Helpers;
+using Xunit;
+
+namespace TalvoLin.Tests
+{
+    public class SyncTests
+    {
+        static int QueueImageAndSignature()
+        {
+            Device.Start();
+            Device.SignIn();
+            Assert.Contains("toast: Nothing to sync", Device.Do("menu nav_sync"));
+            Device.NewJob();
+            var id = (int)Device.Jobs().Last()["Id"];
+            CaptureTests.Picture("AB12 CDE");
+            Device.Do("item lstPendingJobs " + (Device.Jobs().Count(j => (int)j["Status"] < 2) - 1),
+                "tap btnAdditional", "item longListView 2", "tap btnTakePhoto", "tap shootButton", "tap btnContinue", "tap btnContinue");
+            Device.Do("item lstPendingJobs " + (Device.Jobs().Count(j => (int)j["Status"] < 2) - 1),
+                "tap btnAdditional", "item longListView 0", "draw signaturePad 10 10 300 200", "type txtName Ann Lee", "tap btnSave", "tap btnContinue");
+            return id;
+        }
+
+        [Fact]
+        public void SyncUploadsToBlobStorageAndTheFleetApi()
+        {
+            var id = QueueImageAndSignature();
+            var screen = Device.Do("menu nav_sync");
+            Assert.Contains("toast: Uploaded images: 2", screen);
+            Assert.Contains("toast: Removed", screen);
+            Assert.Contains("activity: MainActivity", screen);
+            Assert.Empty(new DatabaseService().GetEntries());
+            var job = Device.Jobs().Single(j => (int)j["Id"] == id);
+            Assert.StartsWith(System.Environment.GetEnvironmentVariable("STORAGE_BLOB_URL") + "/data/", (string)job["Assets"][0]["EndPoint"]);
+            Assert.Equal(2, (int)job["Assets"][0]["ImgState"]);
+            Assert.Equal("Ann Lee", (string)job["Signatures"][0]["Name"]);
+        }
+
+        [Fact]
+        public void SyncedPicturesAreViewedFromTheirUrls()
+        {
+            var id = QueueImageAndSignature();
+            Device.Do("menu nav_sync");
+            var index = Device.Jobs().Where(j => (int)j["Status"] < 2).Select(j => (int)j["Id"]).ToList().IndexOf(id);
+            Device.Do("item lstPendingJobs " + index);
+            Assert.Contains("ImageView  image 800x450", Device.Do("tap btnImages"));
+            Assert.Contains("ImageView  image 800x400", Device.Do("dialog Close", "tap btnSignature"));
+        }
+    }
+}
