@@ -27,6 +27,18 @@ namespace TalvoLin.Tests
         }
 
         [Fact]
+        public void NewJobNeedsCustomersEveryFieldAndAKnownPostcode()
+        {
+            Device.Start();
+            Device.SignIn("newdriver");
+            Assert.Contains("toast: Customers are not setup", Device.Do("menu nav_newJob"));
+            Device.Start();
+            Device.SignIn();
+            Assert.Contains("toast: All fields are required", Device.Do("menu nav_newJob", "tap btnStart"));
+            Assert.Contains("toast: Postcode not found", Device.Do("type txtStartPostcode ZZ9 9ZZ", "tap btnStartAddress"));
+        }
+
+        [Fact]
         public void EmptyNoteIsSentAsNa()
         {
             OpenNewJob();
@@ -65,6 +77,15 @@ namespace TalvoLin.Tests
         {
             OpenNewJob();
             Assert.Contains("activity: MainActivity", Device.Do("back"));
+        }
+
+        [Fact]
+        public void BackWithARefusedTokenSignsOut()
+        {
+            OpenNewJob();
+            TalvoLin.Droid.Helpers.LocalData.AddData("token", "expired");
+            Assert.Contains("activity: LoginActivity", Device.Do("back"));
+            Assert.Null(TalvoLin.Droid.Helpers.LocalData.GetUserData());
         }
     }
 }
