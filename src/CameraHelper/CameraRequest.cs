@@ -11,7 +11,7 @@ namespace TalvoLin.Droid.CameraHelper
     /// Several settings act only when set. InitialMessage shows as a toast only when it is
     /// non-empty. ShootButtonResource and Overlay.Resource apply only above zero. ReqWidth and
     /// ReqHeight apply only when both are non-zero. MaxWidthOrHeight applies only above zero. From
-    /// ColorEffects, only the first value the camera supports is applied. For LayoutMode, Fit
+    /// ColorEffects, only the first value the camera supports is applied. For LayoutMode, FitToParent
     /// scales the surface by the smaller of the width and height ratios and any other mode by the
     /// larger.
     /// </summary>
@@ -50,7 +50,7 @@ namespace TalvoLin.Droid.CameraHelper
 
         /// <summary>
         /// Specify to change camera layout.
-        /// Default is Fit mode.
+        /// Default is FitToParent mode.
         /// </summary>
         public LayoutMode LayoutMode { get; set; }
 

@@ -512,10 +512,10 @@ namespace TalvoLin.Droid.CameraHelper
 
             var heightRatio = (float)availableHeight / tempLayoutHeight;
             var widthRatio = (float)availableWidth / tempLayoutWidth;
-            // Fit takes the smaller ratio so the whole preview fits the space; other modes take
+            // FitToParent takes the smaller ratio so the whole preview fits the space; other modes take
             // the larger, so the surface fills the space and overflows on one side. For example, a
             // 1280x720 preview in portrait is 720x1280; in 1080x1800 the ratios are 1.40625 and
-            // 1.5, so Fit gives 1012x1800.
+            // 1.5, so FitToParent gives 1012x1800.
             var scale = _request.LayoutMode == LayoutMode.FitToParent
                 ? (heightRatio < widthRatio ? heightRatio : widthRatio)
                 : (heightRatio < widthRatio ? widthRatio : heightRatio);
