@@ -108,7 +108,7 @@ namespace Android.Content.Res
 namespace Android.Util
 {
     public enum ComplexUnitType { Px, Dip }
-    public class DisplayMetrics { public float Density = 1f; public int WidthPixels = 1080, HeightPixels = 1920; }
+    public class DisplayMetrics { public float Density = 1f; }
     public static class TypedValue
     {
         public static float ApplyDimension(ComplexUnitType unit, float value, DisplayMetrics m) => unit == ComplexUnitType.Dip ? value * m.Density : value;
@@ -356,7 +356,6 @@ namespace Android.App
             public Builder SetView(View v) { view = v; return this; }
             public Builder SetCancelable(bool c) => this;
             public Builder SetPositiveButton(string t, EventHandler<DialogClickEventArgs> h) { buttons.Add((t, h)); return this; }
-            public Builder SetNegativeButton(string t, EventHandler<DialogClickEventArgs> h) { buttons.Add((t, h)); return this; }
             public Builder SetNeutralButton(string t, EventHandler<DialogClickEventArgs> h) { buttons.Add((t, h)); return this; }
             public AlertDialog Create()
             {

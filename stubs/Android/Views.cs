@@ -186,7 +186,6 @@ namespace Android.Widget
     }
     public class LinearLayout : ViewGroup { public LinearLayout(Context context) : base(context) { } }
     public class RelativeLayout : ViewGroup { public RelativeLayout(Context context) : base(context) { } }
-    public class ScrollView : ViewGroup { public ScrollView(Context context) : base(context) { } }
 
     public abstract class BaseAdapter : Java.Lang.Object
     {
