@@ -37,6 +37,20 @@ namespace TalvoLin.Tests
         }
 
         [Fact]
+        public void SecondSyncWhileOneIsPendingIsRefused()
+        {
+            QueueImageAndSignature();
+            Android.Host.Run(() =>
+            {
+                var drawer = (Android.Support.Design.Widget.NavigationView)Android.Host.Find("nav_view");
+                drawer.Select(Android.Host.IdOf("id/nav_sync"));
+                drawer.Select(Android.Host.IdOf("id/nav_sync"));
+            });
+            Android.Host.Wait();
+            Assert.Contains("toast: Sync in progress...", Android.Host.Screen());
+        }
+
+        [Fact]
         public void SyncedPicturesAreViewedFromTheirUrls()
         {
             var id = QueueImageAndSignature();
