@@ -6,6 +6,7 @@ using System;
 
 // The outside servers' stand-ins run on loopback unless the settings point elsewhere.
 if (Environment.GetEnvironmentVariable("FLEET_API_URL") == null) TalvoLin.Stubs.Services.Start();
+Console.WriteLine($"fleet API: {Environment.GetEnvironmentVariable("FLEET_API_URL")}, blob storage: {Environment.GetEnvironmentVariable("STORAGE_BLOB_URL")}");
 Android.Host.Launch(typeof(TalvoLin.Droid.MainActivity).Assembly);
 Console.Write(Android.Host.Screen());
 string line;
