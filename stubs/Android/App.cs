@@ -203,12 +203,7 @@ namespace Android.Content
         }
 
         public void StartActivity(Type type) => StartActivity(new Intent(this, type));
-        public virtual void StartActivity(Intent intent) => Android.Host.Post(() =>
-        {
-            if (intent.Flags.HasFlag(ActivityFlags.ClearTask))
-                foreach (var old in Android.Host.Stack.ToList()) old.Finish();
-            Android.Host.Start((Android.App.Activity)Activator.CreateInstance(intent.Component), intent, -1, null);
-        });
+        public virtual void StartActivity(Intent intent) => Android.Host.Post(() => Android.Host.Start(intent, -1, null));
     }
 }
 namespace Android.App
@@ -276,12 +271,7 @@ namespace Android.App
             if (Android.Host.OnUiThread) a(); else Android.Host.Post(a);
         }
 
-        public void StartActivityForResult(Intent intent, int requestCode) => Android.Host.Post(() =>
-        {
-            if (intent.Flags.HasFlag(ActivityFlags.ClearTask))
-                foreach (var old in Android.Host.Stack.ToList()) old.Finish();
-            Android.Host.Start((Activity)Activator.CreateInstance(intent.Component), intent, requestCode, this);
-        });
+        public void StartActivityForResult(Intent intent, int requestCode) => Android.Host.Post(() => Android.Host.Start(intent, requestCode, this));
 
         public void SetResult(Result code, Intent data) { result = code; resultData = data; }
 
@@ -304,8 +294,6 @@ namespace Android.App
                     Caller.OnActivityResult(RequestCode, result, resultData);
             });
         }
-
-        internal void Resume() => OnResume();
     }
 
     class WindowManagerImpl : IWindowManager { public Display DefaultDisplay { get; } = new Display(); }

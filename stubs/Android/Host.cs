@@ -122,8 +122,11 @@ namespace Android
             }
         }
 
-        internal static void Start(Activity a, Android.Content.Intent intent, int requestCode, Activity caller)
+        internal static void Start(Android.Content.Intent intent, int requestCode, Activity caller)
         {
+            if (intent.Flags.HasFlag(Android.Content.ActivityFlags.ClearTask))
+                foreach (var old in Stack.ToList()) old.Finish();
+            var a = (Activity)Activator.CreateInstance(intent.Component);
             a.Intent = intent;
             a.Caller = caller;
             a.RequestCode = requestCode;
@@ -207,7 +210,7 @@ namespace Android
                 var menu = (string)e.Attribute(appNs + "menu");
                 if (menu != null)
                     foreach (var item in Xml(IdOf(menu), "menu").Descendants("item"))
-                        nav.Items.Add(new Android.Views.MenuItem { ItemId = IdOf((string)item.Attribute(android + "id")), Title = (string)item.Attribute(android + "title") });
+                        nav.Items.Add(new Android.Views.MenuItem { ItemId = IdOf((string)item.Attribute(android + "id")) });
             }
             if (v is ViewGroup g)
                 foreach (var c in e.Elements()) g.AddView(Build(context, c));

@@ -28,7 +28,7 @@ namespace Android.Views
     }
 
     public interface IMenuItem { int ItemId { get; } }
-    public class MenuItem : IMenuItem { public int ItemId { get; set; } public string Title { get; set; } }
+    public class MenuItem : IMenuItem { public int ItemId { get; set; } }
 
     public class ViewGroup : View
     {
