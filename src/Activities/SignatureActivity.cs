@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Linq;
 using Android.App;
 using Android.Content.PM;
 using Android.Graphics;
@@ -10,7 +9,6 @@ using Android.Views;
 using Android.Widget;
 using TalvoLin.Context;
 using TalvoLin.Droid.Helpers;
-using Newtonsoft.Json;
 
 namespace TalvoLin.Droid.Activities
 {
@@ -68,18 +66,7 @@ namespace TalvoLin.Droid.Activities
                 }
 
                 var signatures = new List<Signature> { new Signature { Endpoint = file, Name = txtName.Text, Type = SignatureType.Customer, Synced = false } };
-                var db = new DatabaseService();
-                var entry = db.GetEntries().Where(x => x.SyncedId == jobId).OrderByDescending(x => x.Id).FirstOrDefault();
-                if (entry == null)
-                {
-                    db.AddEntry(jobId, null, signatures, additional);
-                }
-                else
-                {
-                    if (!string.IsNullOrEmpty(entry.Signatures))
-                        signatures.InsertRange(0, JsonConvert.DeserializeObject<List<Signature>>(entry.Signatures));
-                    db.UpdateEntryBySyncedId(jobId, null, signatures, false, additional);
-                }
+                new DatabaseService().AddToJobEntry(jobId, null, signatures, additional);
 
                 StartActivity(typeof(JobCompleteActivity));
                 Finish();

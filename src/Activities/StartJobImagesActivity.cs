@@ -9,7 +9,6 @@ using Android.Widget;
 using TalvoLin.Context;
 using TalvoLin.Droid.CameraHelper;
 using TalvoLin.Droid.Helpers;
-using Newtonsoft.Json;
 
 namespace TalvoLin.Droid.Activities
 {
@@ -60,18 +59,7 @@ namespace TalvoLin.Droid.Activities
                 }
 
                 var images = items.Select(x => new Asset { EndPoint = x.ImageOriginal, ImgState = imageState, Synced = false }).ToList();
-                var db = new DatabaseService();
-                var entry = db.GetEntries().Where(x => x.SyncedId == jobId).OrderByDescending(x => x.Id).FirstOrDefault();
-                if (entry == null)
-                {
-                    db.AddEntry(jobId, images, null, additional);
-                }
-                else
-                {
-                    if (!string.IsNullOrEmpty(entry.Images))
-                        images.InsertRange(0, JsonConvert.DeserializeObject<List<Asset>>(entry.Images));
-                    db.UpdateEntryBySyncedId(jobId, images, null, false, additional);
-                }
+                new DatabaseService().AddToJobEntry(jobId, images, null, additional);
 
                 StartActivity(typeof(JobCompleteActivity));
                 Finish();

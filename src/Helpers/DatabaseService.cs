@@ -201,6 +201,25 @@ namespace TalvoLin.Droid.Helpers
                 string.IsNullOrEmpty(model.Signatures) ? null : JsonConvert.DeserializeObject<List<Signature>>(model.Signatures));
         }
 
+        /// <summary>
+        /// Queues images or signatures of a job for the sync: they are added to the job's newest
+        /// pending entry, or to a new entry when the job has none.
+        /// </summary>
+        public DbResponse AddToJobEntry(int jobId, List<Asset> images, List<Signature> signatures, bool additional)
+        {
+            var entry = GetEntries().Where(x => x.SyncedId == jobId).OrderByDescending(x => x.Id).FirstOrDefault();
+            if (entry == null)
+            {
+                return AddEntry(jobId, images, signatures, additional);
+            }
+
+            if (images != null && !string.IsNullOrEmpty(entry.Images))
+                images.InsertRange(0, JsonConvert.DeserializeObject<List<Asset>>(entry.Images));
+            if (signatures != null && !string.IsNullOrEmpty(entry.Signatures))
+                signatures.InsertRange(0, JsonConvert.DeserializeObject<List<Signature>>(entry.Signatures));
+            return UpdateEntryBySyncedId(jobId, images, signatures, false, additional);
+        }
+
         /// <summary>This is the function that is going to update the record with the data from the server. Function takes the staging.Id that was send send by server as
         /// argument and matches is it up with SyncedId value. SyncedId was updated in the local database when starting the service and sending new jobs to asset merchants.
         /// </summary>
