@@ -34,7 +34,7 @@ namespace TalvoLin.Tests
             Device.Start();
             Device.SignIn();
             Device.NewJob();
-            Device.Do("item lstPendingJobs " + (Device.Jobs().Count(j => (int)j["Status"] < 2) - 1));
+            Device.Do(Device.LastJobRow());
             return (int)Device.Jobs().Last()["Id"];
         }
 

@@ -39,6 +39,9 @@ namespace TalvoLin.Tests
             return Start(false);
         }
 
+        /// <summary>The row of the newest pending job in the job list.</summary>
+        public static string LastJobRow() => "item lstPendingJobs " + (Jobs().Count(j => (int)j["Status"] < 2) - 1);
+
         /// <summary>The jobs the fleet API stand-in holds.</summary>
         public static JArray Jobs() => JArray.Parse(http.GetStringAsync(Environment.GetEnvironmentVariable("FLEET_API_URL") + "jobs").Result);
 

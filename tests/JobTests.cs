@@ -11,7 +11,7 @@ namespace TalvoLin.Tests
             Device.SignIn();
             var list = Device.NewJob();
             Assert.Contains("lstPendingJobs", list);
-            return Device.Do("item lstPendingJobs " + (Device.Jobs().Count(j => (int)j["Status"] < 2) - 1));
+            return Device.Do(Device.LastJobRow());
         }
 
         [Fact]

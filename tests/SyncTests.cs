@@ -14,9 +14,9 @@ namespace TalvoLin.Tests
             Device.NewJob();
             var id = (int)Device.Jobs().Last()["Id"];
             CaptureTests.Picture("AB12 CDE");
-            Device.Do("item lstPendingJobs " + (Device.Jobs().Count(j => (int)j["Status"] < 2) - 1),
+            Device.Do(Device.LastJobRow(),
                 "tap btnAdditional", "item longListView 2", "tap btnTakePhoto", "tap shootButton", "tap btnContinue", "tap btnContinue");
-            Device.Do("item lstPendingJobs " + (Device.Jobs().Count(j => (int)j["Status"] < 2) - 1),
+            Device.Do(Device.LastJobRow(),
                 "tap btnAdditional", "item longListView 0", "draw signaturePad 10 10 300 200", "type txtName Ann Lee", "tap btnSave", "tap btnContinue");
             return id;
         }
