@@ -39,8 +39,8 @@ namespace TalvoLin.Tests
             return Start(false);
         }
 
-        /// <summary>The row of the newest pending job in the job list.</summary>
-        public static string LastJobRow() => "item lstPendingJobs " + (Jobs().Count(j => (int)j["Status"] < 2) - 1);
+        /// <summary>The row of the newest pending job in the job list, or of the one that many before it.</summary>
+        public static string LastJobRow(int before = 0) => "item lstPendingJobs " + (Jobs().Count(j => (int)j["Status"] < 2) - 1 - before);
 
         /// <summary>The jobs the fleet API stand-in holds.</summary>
         public static JArray Jobs() => JArray.Parse(http.GetStringAsync(Environment.GetEnvironmentVariable("FLEET_API_URL") + "jobs").Result);

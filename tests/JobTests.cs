@@ -46,13 +46,29 @@ namespace TalvoLin.Tests
             Assert.Equal("n/a", (string)Device.Jobs().Last()["Notes"][0]["Text"]);
         }
 
+        static void QueueSignature(string row) =>
+            Device.Do(row, "tap btnAdditional", "item longListView 0", "draw signaturePad 10 10 300 200",
+                      "type txtName Ann Lee", "tap btnSave", "tap btnContinue");
+
         [Fact]
-        public void AbortNeedsANoteThenCancelsTheJob()
+        public void AbortNeedsANoteThenCancelsTheJobAndDropsOnlyItsQueuedEntries()
         {
-            OpenNewJob();
+            Device.Start();
+            Device.SignIn();
+            Device.NewJob();
+            Device.NewJob();
+            var jobs = Device.Jobs();
+            int other = (int)jobs[jobs.Count - 2]["Id"], aborted = (int)jobs.Last()["Id"];
+            // The aborted job's entry is queued first, so its local id differs from its job id.
+            QueueSignature(Device.LastJobRow());
+            QueueSignature(Device.LastJobRow(1));
+            Device.Do(Device.LastJobRow());
             Assert.Contains("toast: Notes are required.", Device.Do("tap btnAbort", "tap btnSave"));
             Assert.Contains("activity: JobCompleteActivity", Device.Do("type txtNote flat tyre", "tap btnSave"));
             Assert.Equal(3, (int)Device.Jobs().Last()["Status"]);
+            var entries = new TalvoLin.Droid.Helpers.DatabaseService().GetEntries();
+            Assert.DoesNotContain(entries, e => e.SyncedId == aborted);
+            Assert.Contains(entries, e => e.SyncedId == other);
             Assert.Contains("activity: MainActivity", Device.Do("tap btnContinue"));
         }
 

@@ -260,7 +260,8 @@ namespace TalvoLin.Droid.Activities
               RunOnUiThread(() => { Toast.MakeText(this, "Job Aborted", ToastLength.Long).Show(); });
               // Local entries for this job are cleared only after the server accepted the abort,
               // so a failed call leaves them in place.
-              db.RemoveSyncedEntries(job.Id);
+              foreach (var entry in db.GetEntries().Where(x => x.SyncedId == job.Id))
+                db.RemoveSyncedEntries(entry.Id);
               var hintent = new Intent();
               hintent = new Intent(this, typeof(JobCompleteActivity));
               // NewTask | ClearTask empties the back stack, so Back from the completion screen
