@@ -34,6 +34,9 @@ namespace TalvoLin.Tests
             Assert.StartsWith(System.Environment.GetEnvironmentVariable("STORAGE_BLOB_URL") + "/data/", (string)job["Assets"][0]["EndPoint"]);
             Assert.Equal(2, (int)job["Assets"][0]["ImgState"]);
             Assert.Equal("Ann Lee", (string)job["Signatures"][0]["Name"]);
+            Device.Do(Device.LastJobRow(),
+                "tap btnAdditional", "item longListView 2", "tap btnTakePhoto", "tap shootButton", "tap btnContinue", "tap btnContinue");
+            Assert.Single(Device.Do("menu nav_sync").Split('\n'), l => l.Contains("toast: Uploaded images: 1"));
         }
 
         [Fact]

@@ -185,7 +185,7 @@ namespace Android.Content
     public abstract class Context : Java.Lang.Object
     {
         public const string JobSchedulerService = "jobscheduler";
-        static readonly List<(BroadcastReceiver r, IntentFilter f)> receivers = new List<(BroadcastReceiver, IntentFilter)>();
+        static readonly List<(BroadcastReceiver r, IntentFilter f, Context owner)> receivers = new List<(BroadcastReceiver, IntentFilter, Context)>();
 
         public string PackageName => PackageManager.Package;
         public PackageManager PackageManager { get; } = new PackageManager();
@@ -194,7 +194,9 @@ namespace Android.Content
         public ISharedPreferences GetSharedPreferences(string name, FileCreationMode mode) => new FilePreferences(name);
         public object GetSystemService(string name) => name == JobSchedulerService ? Android.App.Job.JobScheduler.Instance : null;
         public Permission CheckSelfPermission(string p) { lock (Android.Host.Granted) return Android.Host.Granted.Contains(p) ? Permission.Granted : Permission.Denied; }
-        public Intent RegisterReceiver(BroadcastReceiver r, IntentFilter f) { lock (receivers) receivers.Add((r, f)); return null; }
+        public Intent RegisterReceiver(BroadcastReceiver r, IntentFilter f) { lock (receivers) receivers.Add((r, f, this)); return null; }
+        /// <summary>As on Android, a destroyed component's receivers are unregistered.</summary>
+        internal void Destroy() { lock (receivers) receivers.RemoveAll(x => x.owner == this); }
         public void SendBroadcast(Intent intent)
         {
             List<BroadcastReceiver> targets;
@@ -389,7 +391,7 @@ namespace Android.App.Job
     {
         public abstract bool OnStartJob(JobParameters p);
         public abstract bool OnStopJob(JobParameters p);
-        public void JobFinished(JobParameters p, bool reschedule) => JobScheduler.Instance.Done(p.JobId);
+        public void JobFinished(JobParameters p, bool reschedule) => JobScheduler.Instance.Done(p.JobId, this);
     }
 
     /// <summary>Runs a scheduled job service at once (the network condition is met on this machine) and keeps it pending until JobFinished.</summary>
@@ -405,10 +407,11 @@ namespace Android.App.Job
             Android.Host.Post(() =>
             {
                 var service = (JobService)Activator.CreateInstance(job.Service);
-                if (!service.OnStartJob(new JobParameters { JobId = job.Id })) Done(job.Id);
+                if (!service.OnStartJob(new JobParameters { JobId = job.Id })) Done(job.Id, service);
             });
             return 1;
         }
-        internal void Done(int id) { lock (pending) pending.RemoveAll(j => j.Id == id); }
+        /// <summary>The finished job's service is destroyed, so its receivers go with it.</summary>
+        internal void Done(int id, JobService service) { service.Destroy(); lock (pending) pending.RemoveAll(j => j.Id == id); }
     }
 }
