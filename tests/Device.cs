@@ -42,6 +42,15 @@ namespace TalvoLin.Tests
         /// <summary>The row of the newest pending job in the job list, or of the one that many before it.</summary>
         public static string LastJobRow(int before = 0) => "item lstPendingJobs " + (Jobs().Count(j => (int)j["Status"] < 2) - 1 - before);
 
+        /// <summary>Opens the job in the row, queues a signature for it and returns to the job list.</summary>
+        public static string QueueSignature(string row) =>
+            Do(row, "tap btnAdditional", "item longListView 0", "draw signaturePad 10 10 300 200",
+               "type txtName Ann Lee", "tap btnSave", "tap btnContinue");
+
+        /// <summary>Opens the job in the row, queues one after-picture for it and returns to the job list.</summary>
+        public static string QueueAfterImage(string row) =>
+            Do(row, "tap btnAdditional", "item longListView 2", "tap btnTakePhoto", "tap shootButton", "tap btnContinue", "tap btnContinue");
+
         /// <summary>The jobs the fleet API stand-in holds.</summary>
         public static JArray Jobs() => JArray.Parse(http.GetStringAsync(Environment.GetEnvironmentVariable("FLEET_API_URL") + "jobs").Result);
 

@@ -46,10 +46,6 @@ namespace TalvoLin.Tests
             Assert.Equal("n/a", (string)Device.Jobs().Last()["Notes"][0]["Text"]);
         }
 
-        static void QueueSignature(string row) =>
-            Device.Do(row, "tap btnAdditional", "item longListView 0", "draw signaturePad 10 10 300 200",
-                      "type txtName Ann Lee", "tap btnSave", "tap btnContinue");
-
         [Fact]
         public void AbortNeedsANoteThenCancelsTheJobAndDropsOnlyItsQueuedEntries()
         {
@@ -60,8 +56,8 @@ namespace TalvoLin.Tests
             var jobs = Device.Jobs();
             int other = (int)jobs[jobs.Count - 2]["Id"], aborted = (int)jobs.Last()["Id"];
             // The aborted job's entry is queued first, so its local id differs from its job id.
-            QueueSignature(Device.LastJobRow());
-            QueueSignature(Device.LastJobRow(1));
+            Device.QueueSignature(Device.LastJobRow());
+            Device.QueueSignature(Device.LastJobRow(1));
             Device.Do(Device.LastJobRow());
             Assert.Contains("toast: Notes are required.", Device.Do("tap btnAbort", "tap btnSave"));
             Assert.Contains("activity: JobCompleteActivity", Device.Do("type txtNote flat tyre", "tap btnSave"));

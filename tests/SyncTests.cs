@@ -14,10 +14,8 @@ namespace TalvoLin.Tests
             Device.NewJob();
             var id = (int)Device.Jobs().Last()["Id"];
             CaptureTests.Picture("AB12 CDE");
-            Device.Do(Device.LastJobRow(),
-                "tap btnAdditional", "item longListView 2", "tap btnTakePhoto", "tap shootButton", "tap btnContinue", "tap btnContinue");
-            Device.Do(Device.LastJobRow(),
-                "tap btnAdditional", "item longListView 0", "draw signaturePad 10 10 300 200", "type txtName Ann Lee", "tap btnSave", "tap btnContinue");
+            Device.QueueAfterImage(Device.LastJobRow());
+            Device.QueueSignature(Device.LastJobRow());
             return id;
         }
 
@@ -34,8 +32,7 @@ namespace TalvoLin.Tests
             Assert.StartsWith(System.Environment.GetEnvironmentVariable("STORAGE_BLOB_URL") + "/data/", (string)job["Assets"][0]["EndPoint"]);
             Assert.Equal(2, (int)job["Assets"][0]["ImgState"]);
             Assert.Equal("Ann Lee", (string)job["Signatures"][0]["Name"]);
-            Device.Do(Device.LastJobRow(),
-                "tap btnAdditional", "item longListView 2", "tap btnTakePhoto", "tap shootButton", "tap btnContinue", "tap btnContinue");
+            Device.QueueAfterImage(Device.LastJobRow());
             Assert.Single(Device.Do("menu nav_sync").Split('\n'), l => l.Contains("toast: Uploaded images: 1"));
         }
 
