@@ -45,7 +45,7 @@ namespace TalvoLin.Tests
         /// <summary>Opens the job in the row, queues a signature for it and returns to the job list.</summary>
         public static string QueueSignature(string row) =>
             Do(row, "tap btnAdditional", "item longListView 0", "draw signaturePad 10 10 300 200",
-               "type txtName Ann Lee", "tap btnSave", "tap btnContinue");
+               "type txtName Ann & Lee", "tap btnSave", "tap btnContinue");
 
         /// <summary>Opens the job in the row, queues one after-picture for it and returns to the job list.</summary>
         public static string QueueAfterImage(string row) =>

@@ -1,4 +1,8 @@
+using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using Newtonsoft.Json;
+using TalvoLin.Context;
 using TalvoLin.Droid.Helpers;
 using Xunit;
 
@@ -31,9 +35,30 @@ namespace TalvoLin.Tests
             var job = Device.Jobs().Single(j => (int)j["Id"] == id);
             Assert.StartsWith(System.Environment.GetEnvironmentVariable("STORAGE_BLOB_URL") + "/data/", (string)job["Assets"][0]["EndPoint"]);
             Assert.Equal(2, (int)job["Assets"][0]["ImgState"]);
-            Assert.Equal("Ann Lee", (string)job["Signatures"][0]["Name"]);
+            Assert.Equal("Ann & Lee", (string)job["Signatures"][0]["Name"]);
             Device.QueueAfterImage(Device.LastJobRow());
             Assert.Single(Device.Do("menu nav_sync").Split('\n'), l => l.Contains("toast: Uploaded images: 1"));
+        }
+
+        [Fact]
+        public void FilesThatFailToUploadStayQueuedForALaterSync()
+        {
+            var id = QueueImageAndSignature();
+            Device.QueueAfterImage(Device.LastJobRow());
+            var entry = new DatabaseService().GetEntries().Single(e => e.SyncedId == id);
+            var image = JsonConvert.DeserializeObject<List<Asset>>(entry.Images)[1].EndPoint;
+            var signature = JsonConvert.DeserializeObject<List<Signature>>(entry.Signatures)[0].Endpoint;
+            File.Move(image, image + ".away");
+            File.Move(signature, signature + ".away");
+            Assert.Contains("toast: Uploaded images: 1", Device.Do("menu nav_sync"));
+            File.Move(image + ".away", image);
+            Assert.Contains("toast: Uploaded images: 1", Device.Do("menu nav_sync"));
+            File.Move(signature + ".away", signature);
+            Assert.Contains("toast: Uploaded images: 1", Device.Do("menu nav_sync"));
+            var job = Device.Jobs().Single(j => (int)j["Id"] == id);
+            Assert.Equal(2, job["Assets"].Count());
+            Assert.Single(job["Signatures"]);
+            Assert.Empty(new DatabaseService().GetEntries());
         }
 
         [Fact]

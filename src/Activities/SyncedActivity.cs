@@ -4,6 +4,7 @@ using Android.Widget;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using static TalvoLin.Droid.Helpers.DatabaseService;
 
 namespace TalvoLin.Droid.Activities
@@ -20,7 +21,8 @@ namespace TalvoLin.Droid.Activities
 
             var db = new Helpers.DatabaseService();
 
-            foreach (var item in db.GetEntries())
+            // A pending entry is removed only when it holds no file left to upload.
+            foreach (var item in db.GetEntries().Where(x => string.IsNullOrEmpty(x.Images) && string.IsNullOrEmpty(x.Signatures)))
             {
                 db.RemoveSyncedEntries(item.Id);
             }

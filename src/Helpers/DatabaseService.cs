@@ -132,10 +132,9 @@ namespace TalvoLin.Droid.Helpers
                     }
 
                     var entry = conn.Table<EntryTable>().Where(x => x.Id == id).FirstOrDefault();
-                    // A null list overwrites the stored JSON with null. UpdateEntryBySyncedId
-                    // keeps the stored value instead.
-                    entry.Images = (images != null) ? JsonConvert.SerializeObject(images) : null;
-                    entry.Signatures = (signatures != null) ? JsonConvert.SerializeObject(signatures) : null;
+                    // A null list leaves the stored JSON as it is, as in UpdateEntryBySyncedId.
+                    entry.Images = (images != null) ? JsonConvert.SerializeObject(images) : entry.Images;
+                    entry.Signatures = (signatures != null) ? JsonConvert.SerializeObject(signatures) : entry.Signatures;
 
                     conn.Update(entry);
                     conn.Close();

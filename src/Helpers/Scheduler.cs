@@ -4,8 +4,8 @@
  * JobFinished on each way out. A first pass takes entries with a positive SyncedId, uploads each
  * unsynced file, posts the returned URL to the job API and saves progress after each item. A
  * second pass reads the database again. For lists that are fully reported, it deletes the local
- * files, blanks the lists and marks the entries synced, then clears them and broadcasts an upload
- * count.
+ * files and blanks the lists, marks the entries with no list left pending synced, then clears them
+ * and broadcasts an upload count.
  */
 using System;
 using System.Collections.Generic;
@@ -49,10 +49,10 @@ namespace TalvoLin.Droid.Helpers
                 cts.Token.ThrowIfCancellationRequested();
 
                 // Without a connection the job ends at once; the false argument to JobFinished
-                // asks the system not to reschedule it.
+                // asks the system not to reschedule it. The toast is shown from the main looper.
                 if (!NetworkCheck.isConnected())
                 {
-                    Toast.MakeText(this, "Check your internet connection and start again.", ToastLength.Long).Show();
+                    new Android.OS.Handler(Android.OS.Looper.MainLooper).Post(() => Toast.MakeText(this, "Check your internet connection and start again.", ToastLength.Long).Show());
 
                     JobFinished(jobParams, false);
 
@@ -106,7 +106,7 @@ namespace TalvoLin.Droid.Helpers
                                         var response =
                                             await
                                                 api.Post(
-                                                    $"api/job/images?jobId={entry.SyncedId}&url={blobUrl}&comment={image.Comments}&state={imgState}",
+                                                    $"api/job/images?jobId={entry.SyncedId}&url={Uri.EscapeDataString(blobUrl)}&comment={Uri.EscapeDataString(image.Comments ?? string.Empty)}&state={imgState}",
                                                     null,
                                                     Api.HttpMethod.Post);
                                         // The flag is set on the in-memory list and the whole list
@@ -172,7 +172,7 @@ namespace TalvoLin.Droid.Helpers
                                         var response =
                                             await
                                                 api.Post(
-                                                    $"api/job/addsignature?jobId={entry.SyncedId}&url={blobUrl}&name={signature.Name}",
+                                                    $"api/job/addsignature?jobId={entry.SyncedId}&url={Uri.EscapeDataString(blobUrl)}&name={Uri.EscapeDataString(signature.Name ?? string.Empty)}",
                                                     null,
                                                     Api.HttpMethod.Post);
                                         if (response.isOK)
@@ -181,6 +181,7 @@ namespace TalvoLin.Droid.Helpers
                                             // Signatures add to the same totalImageCount, so the
                                             // broadcast count covers both kinds of file.
                                             totalImageCount++;
+                                            entry.Signatures = JsonConvert.SerializeObject(signatures);
 
                                             db.UpdateEntry(entry.Id, null, signatures);
                                         }
@@ -220,7 +221,8 @@ namespace TalvoLin.Droid.Helpers
                     {
 
                         // Local photo files are deleted only once every photo in the entry has
-                        // been reported; the list is then blanked and the entry marked Synced.
+                        // been reported; the list is then blanked and its flag cleared for later
+                        // photos. The entry is marked Synced only when no signature is pending.
                         if (entry.ImagesSynced)
                         {
                             var images = JsonConvert.DeserializeObject<List<Asset>>(entry.Images);
@@ -231,7 +233,8 @@ namespace TalvoLin.Droid.Helpers
                             }
 
                             entry.Images = "";
-                            entry.Synced = true;
+                            entry.ImagesSynced = false;
+                            entry.Synced = entry.SignaturesSynced || string.IsNullOrEmpty(entry.Signatures);
                         }
 
                         if (entry.SignaturesSynced)
@@ -244,7 +247,8 @@ namespace TalvoLin.Droid.Helpers
                             }
 
                             entry.Signatures = "";
-                            entry.Synced = true;
+                            entry.SignaturesSynced = false;
+                            entry.Synced = string.IsNullOrEmpty(entry.Images);
                         }
                         // Each entry with a positive SyncedId is saved again, whether or not
                         // either flag changed.

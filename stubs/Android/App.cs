@@ -71,6 +71,13 @@ namespace Android.OS
         public string GetString(string k) => Values.TryGetValue(k, out var v) ? v as string : null;
         public bool GetBoolean(string k) => Values.TryGetValue(k, out var v) && v is bool b && b;
     }
+    /// <summary>The main looper is the host's UI thread; a handler on it runs posted actions there.</summary>
+    public class Looper { public static Looper MainLooper { get; } = new Looper(); }
+    public class Handler
+    {
+        public Handler(Looper looper) { }
+        public bool Post(Action action) { Android.Host.Post(action); return true; }
+    }
     public enum BuildVersionCodes { Gingerbread = 9, O = 26 }
     public static class Build { public static class VERSION { public static BuildVersionCodes SdkInt => BuildVersionCodes.O; } }
     public static class Environment
