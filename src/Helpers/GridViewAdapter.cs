@@ -56,8 +56,6 @@ namespace TalvoLin.Droid.Helpers
         {
             View view = convertView; // re-use an existing view, if one is available
 
-            // position is captured by the click handler below, so deletion uses the index from
-            // when the handler was attached.
             ImageItem item = items[position];
 
             if (view == null) // otherwise create a new one
@@ -73,17 +71,19 @@ namespace TalvoLin.Droid.Helpers
             Bitmap im = BitmapFactory.DecodeFile(item.ImageOriginal);
             imageViewItem.SetImageBitmap(decodeSampledBitmapFromResource(item.ImageOriginal, 100, 100)); //scale it down so we need less memory to display it
 
-            // A recycled view already has a handler, so one is attached only once per view and
-            // keeps the item and position it was first created with.
+            // A recycled view already has a handler, so one is attached only once per view; the
+            // button's tag holds the position the view shows now, which the handler reads.
+            imageViewActionbtn.Tag = position;
             if (!imageViewActionbtn.HasOnClickListeners)
             {
                 imageViewActionbtn.Click += delegate {
+                    var tapped = (int)imageViewActionbtn.Tag;
 
                     AlertDialog.Builder alert = new AlertDialog.Builder(context);
                     alert.SetTitle("Are you sure ?");
-                    if (!string.IsNullOrEmpty(item.ImgState))
+                    if (!string.IsNullOrEmpty(items[tapped].ImgState))
                     {
-                        alert.SetMessage("Note: " + item.ImgState);
+                        alert.SetMessage("Note: " + items[tapped].ImgState);
                     } else
                     {
                         alert.SetMessage("");
@@ -100,12 +100,12 @@ namespace TalvoLin.Droid.Helpers
                         });
                         // The file is deleted before the list entry is removed; if the delete
                         // throws, the list is left unchanged.
-                        var itemToDelete = items[position];
+                        var itemToDelete = items[tapped];
 
                         //delete file
                         System.IO.File.Delete(itemToDelete.ImageOriginal);
                         //remove item from list
-                        items.RemoveAt(position);
+                        items.RemoveAt(tapped);
 
 
                         // Refreshes the grid after removal so later positions shift down by one.

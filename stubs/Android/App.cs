@@ -16,7 +16,13 @@ using Newtonsoft.Json;
 
 namespace Java.Lang
 {
-    public class Object : IDisposable { public void Dispose() { } }
+    public class Object : IDisposable
+    {
+        object value;
+        public void Dispose() { }
+        public static implicit operator Object(int value) => new Object { value = value };
+        public static explicit operator int(Object o) => (int)o.value;
+    }
     public class Exception : System.Exception { public Exception() { } public Exception(string m) : base(m) { } }
     public class Class : Object
     {

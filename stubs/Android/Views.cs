@@ -48,6 +48,7 @@ namespace Android.Views
         public View(Context context) { Context = context; }
         public Context Context { get; }
         public int Id { get; set; }
+        public Java.Lang.Object Tag { get; set; }
         public ViewStates Visibility { get; set; }
         public bool Enabled { get; set; } = true;
         public int Width { get; set; }
