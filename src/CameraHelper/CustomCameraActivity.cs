@@ -158,7 +158,8 @@ namespace TalvoLin.Droid.CameraHelper
             base.OnResume();
 
             // Handlers are added here and removed in OnPause, so each is attached once per resume
-            // and a paused screen takes no pictures.
+            // and a paused screen takes no pictures. OnPause also releases the camera, since the
+            // surface's destroy callback no longer reaches this screen; SurfaceCreated reopens it.
             _surface.Holder.AddCallback(this);
             _shootButton.Click += ShootButtonOnClick;
 
@@ -170,6 +171,7 @@ namespace TalvoLin.Droid.CameraHelper
 
             _surface.Holder.RemoveCallback(this);
             _shootButton.Click -= ShootButtonOnClick;
+            ReleaseCamera();
         }
 
         /// <summary>
@@ -203,14 +205,14 @@ namespace TalvoLin.Droid.CameraHelper
         }
 
         /// <summary>
-        /// Reopens the camera if SurfaceDestroyed released it; an IO failure while attaching the
-        /// preview ends the activity with PreviewIoError.
+        /// Reopens the camera if it was released; when that fails, OpenCamera has already ended the
+        /// activity. An IO failure while attaching the preview ends it with PreviewIoError.
         /// </summary>
         public void SurfaceCreated(ISurfaceHolder holder)
         {
             //Initialize camera when surface is loaded and ready to draw
-            if (_camera == null)
-                OpenCamera();
+            if (_camera == null && !OpenCamera())
+                return;
 
             try
             {
@@ -225,6 +227,10 @@ namespace TalvoLin.Droid.CameraHelper
 
         public void SurfaceChanged(ISurfaceHolder holder, Format format, int width, int height)
         {
+            // No camera is held when reopening it failed; the activity is already ending.
+            if (_camera == null)
+                return;
+
             _surfaceChangedCount++;
             // Android needs the preview stopped before its size is changed, so the preview is
             // stopped before any parameter work.
@@ -285,10 +291,11 @@ namespace TalvoLin.Droid.CameraHelper
                 }
 
                 // With no preview size yet, both sizes are chosen by aspect ratio; otherwise the
-                // picture is taken at the preview size.
+                // picture is taken at the preview size. Sides already landscape, as a picture
+                // size's are, are not swapped again for portrait.
                 if (_previewSize == null)
                 {
-                    _previewSize = GetBestPreviewSize(isPortrait, width, height);
+                    _previewSize = GetBestPreviewSize(isPortrait && width < height, width, height);
                     _pictureSize = GetBestPictureSize(_previewSize);
                 }
                 else
