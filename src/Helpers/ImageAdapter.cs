@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Threading.Tasks;
 using Android.Content;
 using Android.Support.V4.View;
 using Android.Views;
@@ -44,9 +45,13 @@ namespace TalvoLin.Droid.Helpers
             imageView.SetScaleType(ImageView.ScaleType.CenterInside);
             imageView.SetAdjustViewBounds(true);
            
-            // Downloads synchronously on the calling thread and rescales to fit 800x600 before
-            // display.
-            imageView.SetImageBitmap(ImageHelper.GetImageBitmapFromUrl(item.EndPoint, 800, 600, 80));
+            // Downloads on a pool thread, as Android allows no network on the main thread, and
+            // rescales to fit 800x600; the page shows the picture once it arrives.
+            Task.Run(() =>
+            {
+                var bitmap = ImageHelper.GetImageBitmapFromUrl(item.EndPoint, 800, 600, 80);
+                imageView.Post(() => imageView.SetImageBitmap(bitmap));
+            });
 
             ((ViewPager)container).AddView(imageView, 0);
             return imageView;

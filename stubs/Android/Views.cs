@@ -66,6 +66,7 @@ namespace Android.Views
         public bool HasOnClickListeners => Click != null || listener != null;
         public void SetOnClickListener(IOnClickListener l) => listener = l;
         public bool RequestFocus() => true;
+        public bool Post(Action action) { Android.Host.Post(action); return true; }
         public void SetBackgroundResource(int r) { }
         public virtual IEnumerable<View> Children() => Enumerable.Empty<View>();
         public View FindViewById(int id) => id == 0 ? null : Id == id ? this : Children().Select(c => c.FindViewById(id)).FirstOrDefault(v => v != null);
