@@ -110,7 +110,7 @@ namespace TalvoLin.Droid.Helpers
                 // Job data gets 30 seconds; the token request uses a shorter 12-second limit.
                 http.Timeout = TimeSpan.FromSeconds(30);
 
-                // data is only serialized for Post and Put; for Get it is ignored.
+                // data is only serialized for Post and Put; for Get and Delete it is ignored.
                 switch (httpmethod)
                 {                  
                     case HttpMethod.Get:
@@ -138,6 +138,9 @@ namespace TalvoLin.Droid.Helpers
                         {
                             response = await http.PutAsync(method, null);
                         }
+                        break;
+                    case HttpMethod.Delete:
+                        response = await http.DeleteAsync(method);
                         break;
                 }
 

@@ -45,8 +45,8 @@ namespace TalvoLin.Droid.Helpers
                 fileName = fileName.ToLower();
                 var blob = blobContainer.GetBlockBlobReference(fileName);
 
-                // Every upload is tagged as a JPEG image whatever the file's extension.
-                blob.Properties.ContentType = "image/jpg";
+                // A .png file, as signatures are saved, is tagged as PNG; any other as JPEG.
+                blob.Properties.ContentType = extension.ToLower() == ".png" ? "image/png" : "image/jpeg";
 
                 using (var fs = new FileStream(filePath, FileMode.Open))
                 {

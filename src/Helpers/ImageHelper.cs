@@ -13,8 +13,8 @@ namespace TalvoLin.Droid.Helpers
     public class ImageHelper
     {
         /// <summary>
-        /// Decodes a subsampled bitmap, then rotates it 90 degrees unless the EXIF orientation is
-        /// "1".
+        /// Decodes a subsampled bitmap, then rotates it by the EXIF orientation: none for "1", 180
+        /// degrees for "3", 270 for "8" and 90 for any other value or a missing tag.
         /// </summary>
         public static async System.Threading.Tasks.Task<Android.Graphics.Bitmap> DecodeSmallFile(string filename, int width, int height)
         {
@@ -38,8 +38,8 @@ namespace TalvoLin.Droid.Helpers
             var orientation = origPhoto.GetAttribute(ExifInterface.TagOrientation);
             if (orientation != null)
             {
-                // Every value other than "1", including a missing tag, gets the same 90-degree
-                // rotation.
+                // "3" turns 180 and "8" 270 degrees; every other value other than "1", and a
+                // missing tag, gets a 90-degree rotation.
                 switch (orientation)
                 {
                     case "1": // Rotated Properly Already so do nothing.
@@ -51,7 +51,7 @@ namespace TalvoLin.Droid.Helpers
                         matrix = null;
                         break;
                     default:    //rotate by default
-                        matrix.PreRotate(90);
+                        matrix.PreRotate(orientation == "3" ? 180 : orientation == "8" ? 270 : 90);
                         bitmap = Bitmap.CreateBitmap(bitmap, 0, 0, bitmap.Width, bitmap.Height, matrix, false);
                         matrix.Dispose();
                         matrix = null;

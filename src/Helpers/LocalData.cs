@@ -72,7 +72,7 @@ namespace TalvoLin.Droid.Helpers
         /// </summary>
         public static DateTime GetGMTDateTime()
         {
-            TimeZoneInfo tzi = TimeZoneInfo.FindSystemTimeZoneById("GMT Standard Time");
+            TimeZoneInfo tzi = TimeZoneInfo.FindSystemTimeZoneById("Europe/London");
             DateTime startTime = TimeZoneInfo.ConvertTimeFromUtc(DateTime.UtcNow, tzi);
 
             return startTime;
