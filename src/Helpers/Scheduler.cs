@@ -222,7 +222,8 @@ namespace TalvoLin.Droid.Helpers
 
                         // Local photo files are deleted only once every photo in the entry has
                         // been reported; the list is then blanked and its flag cleared for later
-                        // photos. The entry is marked Synced only when no signature is pending.
+                        // photos. The entry is marked Synced only when no signature is left; the
+                        // block below blanks the signatures once they are all reported.
                         if (entry.ImagesSynced)
                         {
                             var images = JsonConvert.DeserializeObject<List<Asset>>(entry.Images);
@@ -234,7 +235,7 @@ namespace TalvoLin.Droid.Helpers
 
                             entry.Images = "";
                             entry.ImagesSynced = false;
-                            entry.Synced = entry.SignaturesSynced || string.IsNullOrEmpty(entry.Signatures);
+                            entry.Synced = string.IsNullOrEmpty(entry.Signatures);
                         }
 
                         if (entry.SignaturesSynced)
