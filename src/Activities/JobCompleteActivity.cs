@@ -59,8 +59,7 @@ namespace TalvoLin.Droid.Activities
                     // with the stack cleared.
                     if (string.IsNullOrEmpty(result.Content))
                     {
-                        var intent = new Intent();
-                        intent = new Intent(this, typeof(MainActivity));
+                        var intent = new Intent(this, typeof(MainActivity));
                         intent.AddFlags(ActivityFlags.ClearTop|ActivityFlags.NewTask);
                         StartActivityForResult(intent, 0);
                         Finish();
@@ -78,9 +77,8 @@ namespace TalvoLin.Droid.Activities
                 else
                 {
                     //Error ocurred, take user to main manu without job.
-                    var intent = new Intent();
                     // A failed request leads to the same result as having no job.
-                    intent = new Intent(this, typeof(MainActivity));
+                    var intent = new Intent(this, typeof(MainActivity));
                     intent.AddFlags(ActivityFlags.ClearTop | ActivityFlags.NewTask);
                     StartActivityForResult(intent, 0);
                     Finish();

@@ -262,8 +262,7 @@ namespace TalvoLin.Droid.Activities
               // so a failed call leaves them in place.
               foreach (var entry in db.GetEntries().Where(x => x.SyncedId == job.Id))
                 db.RemoveSyncedEntries(entry.Id);
-              var hintent = new Intent();
-              hintent = new Intent(this, typeof(JobCompleteActivity));
+              var hintent = new Intent(this, typeof(JobCompleteActivity));
               // NewTask | ClearTask empties the back stack, so Back from the completion screen
               // cannot return to an aborted job.
               hintent.AddFlags(ActivityFlags.NewTask | ActivityFlags.ClearTask);
@@ -295,7 +294,7 @@ namespace TalvoLin.Droid.Activities
           // form below.
           RunOnUiThread(() =>
           {
-            ((Dialog) alert.Create()).Hide();
+            alert.Create().Hide();
           });
           AlertDialog.Builder completeAlert = new AlertDialog.Builder(this);
           var view = LayoutInflater.Inflate(Resource.Layout.JobCompleteAdd, null);

@@ -182,13 +182,11 @@ namespace TalvoLin.Droid.Helpers
                     // HTTP Controll
                     var responseContent = await response.Content.ReadAsStringAsync();
 
-                    var responseObj = responseContent;
-
                     // On a non-success status nothing is stored, and the result keeps isOK false
                     // with no status or content.
                     if (response.IsSuccessStatusCode)
                     {
-                        LoginResponse data = JsonConvert.DeserializeObject<LoginResponse>(responseObj);
+                        LoginResponse data = JsonConvert.DeserializeObject<LoginResponse>(responseContent);
                         LocalData.AddData("token", data.access_token); // add token to local storage
 
                         if (data != null)
@@ -213,7 +211,6 @@ namespace TalvoLin.Droid.Helpers
 
         public async Task<PlateData> ReadPlate(string imagePath, string country)
         {
-            PlateData vehicleReg = null;
             try
             {
                 // Read image from path to bytes
@@ -241,7 +238,7 @@ namespace TalvoLin.Droid.Helpers
             catch (Exception ex)
             {
             }
-            return vehicleReg;
+            return null;
         }
 
         /// <summary> Check if postcode exists and get addresses within the postcode. 

@@ -254,10 +254,7 @@ namespace TalvoLin.Droid.Helpers
 
                     // markAsSynced false puts a synced row back into the pending set returned by
                     // GetEntries.
-                    if (markAsSynced)
-                        entry.Synced = true;
-                    else
-                        entry.Synced = false;
+                    entry.Synced = markAsSynced;
 
                     // Additional can be set here but never cleared.
                     if (additional)
@@ -319,7 +316,7 @@ namespace TalvoLin.Droid.Helpers
 
                     // Deletes by Id alone and does not check Synced, so it behaves the same as
                     // RemoveEntry. A missing id still reports Status true.
-                    var entries = conn.Table<EntryTable>().Delete(x => x.Id == id);
+                    conn.Table<EntryTable>().Delete(x => x.Id == id);
                     conn.Close();
                     response.Status = true;
                     return response;
@@ -344,7 +341,7 @@ namespace TalvoLin.Droid.Helpers
                     {
                         conn.CreateTable<EntryTable>();
                     }
-                    var entries = conn.Table<EntryTable>().Delete(x => x.Id == id);
+                    conn.Table<EntryTable>().Delete(x => x.Id == id);
                     conn.Close();
                     response.Status = true;
                     return response;

@@ -46,9 +46,6 @@ namespace TalvoLin.Droid.Helpers
 
             }
 
-            if (position == null)
-                return null;
-
             return position;
         }
     }

@@ -68,7 +68,6 @@ namespace TalvoLin.Droid.Helpers
 
             textView.Text = item.ImgState;
 
-            Bitmap im = BitmapFactory.DecodeFile(item.ImageOriginal);
             imageViewItem.SetImageBitmap(decodeSampledBitmapFromResource(item.ImageOriginal, 100, 100)); //scale it down so we need less memory to display it
 
             // A recycled view already has a handler, so one is attached only once per view; the

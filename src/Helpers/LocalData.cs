@@ -59,9 +59,7 @@ namespace TalvoLin.Droid.Helpers
             var data = pref.GetString("UserData", null);
             if (!string.IsNullOrEmpty(data))
             {
-                UserDataResponse user = new UserDataResponse();
-                user = JsonConvert.DeserializeObject<UserDataResponse>(data);
-                return user;
+                return JsonConvert.DeserializeObject<UserDataResponse>(data);
             }
             return null;
         }

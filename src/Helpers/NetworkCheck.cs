@@ -9,10 +9,7 @@ namespace TalvoLin.Droid.Helpers
     {
         public static bool isConnected()
         {
-            var isNetworkConnected = CrossConnectivity.Current.IsConnected;
-
-    
-            return isNetworkConnected;
+            return CrossConnectivity.Current.IsConnected;
         }
 
         /// <summary>
@@ -20,14 +17,7 @@ namespace TalvoLin.Droid.Helpers
         /// </summary>
         public static bool isWiFi()
         {
-            var isWifi = false;
-            var isNetworkWifi = ConnectionType.WiFi;
-            if (CrossConnectivity.Current.ConnectionTypes.Contains(isNetworkWifi))
-            {
-                isWifi = true;
-            }
-
-            return isWifi;
+            return CrossConnectivity.Current.ConnectionTypes.Contains(ConnectionType.WiFi);
         }
 
         /// <summary>
@@ -35,14 +25,7 @@ namespace TalvoLin.Droid.Helpers
         /// </summary>
         public static bool isLTE()
         {
-            var isLTE = false;
-            var isNetworkLTE = ConnectionType.Cellular;
-            if (CrossConnectivity.Current.ConnectionTypes.Contains(isNetworkLTE))
-            {
-                isLTE = true;
-            }
-
-            return isLTE;
+            return CrossConnectivity.Current.ConnectionTypes.Contains(ConnectionType.Cellular);
         }
     }
 }

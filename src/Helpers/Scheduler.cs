@@ -78,7 +78,6 @@ namespace TalvoLin.Droid.Helpers
 
                             if (images.Count > 0)
                             {
-                                var check = 0;
                                 // Connectivity is checked again before each file, so a dropped
                                 // connection ends the job between uploads; items already saved as
                                 // synced are skipped on the next run.
@@ -116,7 +115,6 @@ namespace TalvoLin.Droid.Helpers
                                         {
                                             image.Synced = true;
                                             totalImageCount++;
-                                            check++;
                                             entry.Images = JsonConvert.SerializeObject(images);
 
                                             db.UpdateEntry(entry.Id, images, null);
