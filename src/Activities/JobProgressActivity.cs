@@ -79,16 +79,16 @@ namespace TalvoLin.Droid.Activities
 
         AlertDialog.Builder alert = new AlertDialog.Builder(this);
         var view = LayoutInflater.Inflate(Resource.Layout.PopupCodeList, null);
-        ListView lvPostcodes = view.FindViewById<ListView>(Resource.Id.longListView);
+        ListView lvOptions = view.FindViewById<ListView>(Resource.Id.longListView);
 
         ArrayAdapter<string> adapter =
           new ArrayAdapter<string>(this, Android.Resource.Layout.SimpleListItem1, listContent);
-        lvPostcodes.Adapter = adapter;
-        lvPostcodes.ItemClick += (sender, i) =>
+        lvOptions.Adapter = adapter;
+        lvOptions.ItemClick += (sender, i) =>
         {
           // Matching is on the displayed label text, so these strings must stay identical to the
           // ones added to listContent above.
-          if (lvPostcodes.GetItemAtPosition(i.Position).ToString() == "Signature")
+          if (lvOptions.GetItemAtPosition(i.Position).ToString() == "Signature")
           {
             var imageIntentSig = new Intent(this, typeof(SignatureActivity));
             imageIntentSig.PutExtra("jobId", job.Id.ToString());
@@ -99,7 +99,7 @@ namespace TalvoLin.Droid.Activities
             Finish();
           }
 
-          if (lvPostcodes.GetItemAtPosition(i.Position).ToString() == "Before Images")
+          if (lvOptions.GetItemAtPosition(i.Position).ToString() == "Before Images")
           {
             var imageIntent = new Intent(this, typeof(StartJobImagesActivity));
             imageIntent.PutExtra("jobId", job.Id.ToString());
@@ -111,7 +111,7 @@ namespace TalvoLin.Droid.Activities
             Finish();
           }
 
-          if (lvPostcodes.GetItemAtPosition(i.Position).ToString() == "After Images")
+          if (lvOptions.GetItemAtPosition(i.Position).ToString() == "After Images")
           {
             var imageIntent = new Intent(this, typeof(StartJobImagesActivity));
             imageIntent.PutExtra("jobId", job.Id.ToString());
@@ -262,11 +262,11 @@ namespace TalvoLin.Droid.Activities
               // so a failed call leaves them in place.
               foreach (var entry in db.GetEntries().Where(x => x.SyncedId == job.Id))
                 db.RemoveSyncedEntries(entry.Id);
-              var hintent = new Intent(this, typeof(JobCompleteActivity));
+              var intent = new Intent(this, typeof(JobCompleteActivity));
               // NewTask | ClearTask empties the back stack, so Back from the completion screen
               // cannot return to an aborted job.
-              hintent.AddFlags(ActivityFlags.NewTask | ActivityFlags.ClearTask);
-              StartActivityForResult(hintent, 0);
+              intent.AddFlags(ActivityFlags.NewTask | ActivityFlags.ClearTask);
+              StartActivityForResult(intent, 0);
               Finish();
             }
             else
@@ -394,12 +394,12 @@ namespace TalvoLin.Droid.Activities
             
             if (response.isOK)
             {
-              var hintent = new Intent(this, typeof(StartJobImagesActivity));
+              var intent = new Intent(this, typeof(StartJobImagesActivity));
               // On success the server's response body is passed on as the job id for the
               // after-image capture, not the local job.Id.
-              hintent.PutExtra("jobId", response.Content);
-              hintent.PutExtra("imageState", "2");
-              StartActivity(hintent);
+              intent.PutExtra("jobId", response.Content);
+              intent.PutExtra("imageState", "2");
+              StartActivity(intent);
               Finish();
             }
             else
@@ -524,12 +524,12 @@ namespace TalvoLin.Droid.Activities
         // job list.
         if (!string.IsNullOrEmpty(response.Content))
         {
-          var JobQue = JsonConvert.DeserializeObject<List<Job>>(response.Content);
-          if (JobQue != null)
+          var jobs = JsonConvert.DeserializeObject<List<Job>>(response.Content);
+          if (jobs != null)
           {
-            var hintent = new Intent(this, typeof(MainActivity));
-            hintent.PutExtra("job", JsonConvert.SerializeObject(JobQue));
-            StartActivity(hintent);
+            var intent = new Intent(this, typeof(MainActivity));
+            intent.PutExtra("job", JsonConvert.SerializeObject(jobs));
+            StartActivity(intent);
             Finish();
           }
           else

@@ -64,7 +64,7 @@ namespace TalvoLin.Droid.Activities
             btnLogin.Enabled = true;
             btnLogin.Click += delegate
             {
-                if (!CheckPermisisons())
+                if (!CheckPermissions())
                 {
                     Toast.MakeText(this, "All permissions are required to continue.", ToastLength.Long).Show();
                     return;
@@ -109,9 +109,9 @@ namespace TalvoLin.Droid.Activities
         /// missing it asks for all four and returns false at once, so the user has to tap sign in
         /// again after answering the dialog.
         /// </summary>
-        private bool CheckPermisisons()
+        private bool CheckPermissions()
         {
-            bool b = false;
+            bool granted = false;
             string[] permission = new string[] { Manifest.Permission.AccessCoarseLocation, Manifest.Permission.AccessFineLocation, Manifest.Permission.Camera, Manifest.Permission.WriteExternalStorage };
 
             // Coarse location is requested but not checked here, so only fine location decides the
@@ -120,16 +120,16 @@ namespace TalvoLin.Droid.Activities
             || CheckSelfPermission(Manifest.Permission.WriteExternalStorage) != Permission.Granted)
             {
                 RequestPermissions(permission, 0);
-                return b;
+                return granted;
             }
 
             if (CheckSelfPermission(Manifest.Permission.AccessFineLocation) == Permission.Granted && CheckSelfPermission(Manifest.Permission.Camera) == Permission.Granted
             && CheckSelfPermission(Manifest.Permission.WriteExternalStorage) == Permission.Granted)
             {
-                b = true;
+                granted = true;
             }
 
-            return b;
+            return granted;
         }
 
         private void ShowProgress(Activity context, string message)
@@ -151,7 +151,7 @@ namespace TalvoLin.Droid.Activities
             var userData = LocalData.GetUserData();
             AppCenter.SetUserId($"User: {userData.Username}, Id: {userData.UserId}, App version: {LocalData.APP_VERSION}");
 
-            var response = await api.Post($"api/job/checkPending?userId={LocalData.GetUserData().UserId}", null, TalvoLin.Droid.Helpers.Api.HttpMethod.Get);
+            var response = await api.Post($"api/job/checkPending?userId={LocalData.GetUserData().UserId}", null, Api.HttpMethod.Get);
             RunOnUiThread(() =>
             {
                 // The dialog is dismissed before the result is checked, so it closes on success
@@ -165,12 +165,12 @@ namespace TalvoLin.Droid.Activities
                 {
                     // A list that parses is passed to the main screen as JSON under the "job"
                     // extra. An empty body or a null result opens the main screen with no extra.
-                    var x = Newtonsoft.Json.JsonConvert.DeserializeObject<List<Job>>(response.Content);
-                    if (x != null)
+                    var jobs = Newtonsoft.Json.JsonConvert.DeserializeObject<List<Job>>(response.Content);
+                    if (jobs != null)
                     {
-                        var p = new Intent(this, typeof(MainActivity));
-                        p.PutExtra("job", Newtonsoft.Json.JsonConvert.SerializeObject(x));
-                        StartActivity(p);
+                        var intent = new Intent(this, typeof(MainActivity));
+                        intent.PutExtra("job", Newtonsoft.Json.JsonConvert.SerializeObject(jobs));
+                        StartActivity(intent);
                         Finish();
                     }
                     else

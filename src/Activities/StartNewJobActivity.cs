@@ -144,9 +144,9 @@ namespace TalvoLin.Droid.Activities
         {
             AlertDialog.Builder alert = new AlertDialog.Builder(this);
             var view = LayoutInflater.Inflate(Resource.Layout.PopupCodeList, null);
-            ListView lvPostcodes = view.FindViewById<ListView>(Resource.Id.longListView);
-            lvPostcodes.Adapter = new ArrayAdapter<string>(this, Android.Resource.Layout.SimpleListItem1, content);
-            lvPostcodes.ItemClick += (sender, i) =>
+            ListView lvOptions = view.FindViewById<ListView>(Resource.Id.longListView);
+            lvOptions.Adapter = new ArrayAdapter<string>(this, Android.Resource.Layout.SimpleListItem1, content);
+            lvOptions.ItemClick += (sender, i) =>
             {
                 _dialog.Dismiss();
                 picked(i.Position);

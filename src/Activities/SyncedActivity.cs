@@ -58,10 +58,10 @@ namespace TalvoLin.Droid.Activities
                     // MainActivity with no extra.
                     if (jobs != null)
                     {
-                        var activity = new Android.Content.Intent(this, typeof(MainActivity));
+                        var intent = new Android.Content.Intent(this, typeof(MainActivity));
                         // The jobs go to MainActivity as a JSON string under the "job" key.
-                        activity.PutExtra("job", JsonConvert.SerializeObject(jobs));
-                        this.StartActivity(activity);
+                        intent.PutExtra("job", JsonConvert.SerializeObject(jobs));
+                        this.StartActivity(intent);
                         // Finish removes this screen so Back does not run the check again.
                         Finish();
                     }

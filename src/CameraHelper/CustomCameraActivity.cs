@@ -54,7 +54,7 @@ namespace TalvoLin.Droid.CameraHelper
         /// </summary>
         private Camera.Size _previewSize;
         private Camera.Size _pictureSize;
-        private ProgressBar _shoot_progress;
+        private ProgressBar _shootProgress;
         /// <summary>
         /// Supported size lists, cached once the camera opens in OnCreate; a preview size that
         /// fails to start is removed from _previewSizes.
@@ -104,9 +104,9 @@ namespace TalvoLin.Droid.CameraHelper
                 _surface = FindViewById<SurfaceView>(Resource.Id.surface);
                 _surface.Holder.SetType(SurfaceType.PushBuffers);
 
-                _shoot_progress = FindViewById<ProgressBar>(Resource.Id.shoot_progress);
-                _shoot_progress.Indeterminate = true;
-                _shoot_progress.Visibility = ViewStates.Gone;
+                _shootProgress = FindViewById<ProgressBar>(Resource.Id.shoot_progress);
+                _shootProgress.Indeterminate = true;
+                _shootProgress.Visibility = ViewStates.Gone;
 
                 if (_request.Overlay?.Resource > 0)
                 {
@@ -657,14 +657,14 @@ namespace TalvoLin.Droid.CameraHelper
         {
             // The second value is the front-camera flag, which here means the image must also be
             // mirrored.
-            var (displayOrientationFix, shouldRotate) = GetDisplayRotationFix();
+            var (displayOrientationFix, shouldMirror) = GetDisplayRotationFix();
 
             var options = new BitmapFactory.Options();
             _result.FilePath = GetFilePath();
 
             // With no rotation, no mirroring and no size limit, the bytes are decoded and saved as
             // they are.
-            if (displayOrientationFix == 0 && !shouldRotate && _request.MaxWidthOrHeight < 1)
+            if (displayOrientationFix == 0 && !shouldMirror && _request.MaxWidthOrHeight < 1)
             {
                 options.InJustDecodeBounds = false;
                 var preRotatedResizedImage = BitmapFactory.DecodeByteArray(data, 0, data.Length, options);
@@ -720,7 +720,7 @@ namespace TalvoLin.Droid.CameraHelper
             }
 
             //if rotation is needed, create new bitmap which will actually be rotated
-            if (displayOrientationFix != 0 || shouldRotate)
+            if (displayOrientationFix != 0 || shouldMirror)
             {
 
                 // The matrix rotates by the fix and then, for the front camera, flips
@@ -729,7 +729,7 @@ namespace TalvoLin.Droid.CameraHelper
 
                 matrix.PostRotate(displayOrientationFix);
 
-                if (shouldRotate)
+                if (shouldMirror)
                 {
                     matrix.PostScale(-1, 1);
                 }
@@ -847,7 +847,7 @@ namespace TalvoLin.Droid.CameraHelper
                 // and Java errors from TakePicture end with CaptureError.
                 _shootButton.Visibility = ViewStates.Gone;
                 RunOnUiThread(() => {
-                    _shoot_progress.Visibility = ViewStates.Visible;
+                    _shootProgress.Visibility = ViewStates.Visible;
                 });
 
                 _camera.TakePicture(this, this, this);

@@ -218,14 +218,14 @@ namespace TalvoLin.Droid.Helpers
                 // Resize bytes
                 bytes = ImageHelper.ResizeImage(bytes, 800, 600, 90);
                 // Convert image bytes to string
-                string soap = System.Convert.ToBase64String(bytes);
+                string imageBase64 = System.Convert.ToBase64String(bytes);
 
                 // Start an async request
                 var client = new RestClient(plateReaderUrl);
 
                 RestRequest request = new RestRequest("v2/recognize_bytes?secret_key=YOUR_OPENALPR_SECRET_KEY&recognize_vehicle=0&country=" + country + "&return_image=0&topn=10", Method.POST);
                 request.AddHeader("Content-Type", "application/json");
-                request.AddJsonBody(soap);                
+                request.AddJsonBody(imageBase64);                
                 IRestResponse<PlateData> response = await client.ExecuteTaskAsync<PlateData>(request);
 
                 // A failure status or any exception gives null, so callers must treat null as "no

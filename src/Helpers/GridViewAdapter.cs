@@ -27,10 +27,10 @@ namespace TalvoLin.Droid.Helpers
 
         List<ImageItem> items;
 
-        public GridViewAdapter(Activity context, List<ImageItem> gridViewtems) : base()
+        public GridViewAdapter(Activity context, List<ImageItem> gridViewItems) : base()
         {           
             this.context = context;
-            this.items = gridViewtems;
+            this.items = gridViewItems;
         }
 
 

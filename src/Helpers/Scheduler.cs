@@ -34,10 +34,10 @@ namespace TalvoLin.Droid.Helpers
         {
             // A new receiver is registered on every job start; it is the target of the summary
             // broadcast sent at the end of the second pass.
-            this.RegisterReceiver(new MainActivity.MyBroadcastReceiver(), new IntentFilter("com.talvolin.sys.BroadcastAction"));
+            this.RegisterReceiver(new MainActivity.MyBroadcastReceiver(), new IntentFilter(MainActivity.MyBroadcastReceiver.ACTION_UPDATE_GUI));
 
             Intent broadcastIntent = new Intent();
-            broadcastIntent.SetAction("com.talvolin.sys.BroadcastAction");
+            broadcastIntent.SetAction(MainActivity.MyBroadcastReceiver.ACTION_UPDATE_GUI);
 
             // The 60 000 ms limit is checked only as the task starts, through Task.Run and the
             // first line of the task; it does not stop uploads already under way.
@@ -211,11 +211,11 @@ namespace TalvoLin.Droid.Helpers
 
                 // The entries are read again so the ImagesSynced and SignaturesSynced flags saved
                 // in the first pass are seen here.
-                var getupdateEntries = db.GetEntries();
+                var updatedEntries = db.GetEntries();
 
-                if (getupdateEntries.Count > 0)
+                if (updatedEntries.Count > 0)
                 {
-                    foreach (var entry in getupdateEntries.Where(x => x.SyncedId > 0))
+                    foreach (var entry in updatedEntries.Where(x => x.SyncedId > 0))
                     {
 
                         // Local photo files are deleted only once every photo in the entry has
@@ -240,9 +240,9 @@ namespace TalvoLin.Droid.Helpers
                         {
                             var signatures = JsonConvert.DeserializeObject<List<Signature>>(entry.Signatures);
 
-                            foreach (var image in signatures)
+                            foreach (var signature in signatures)
                             {
-                                File.Delete(image.Endpoint);
+                                File.Delete(signature.Endpoint);
                             }
 
                             entry.Signatures = "";
