@@ -517,8 +517,8 @@ namespace TalvoLin.Droid.CameraHelper
                 tempLayoutWidth = previewSize.Width;
             }
 
-            var heightRatio = (float)availableHeight / tempLayoutHeight;
-            var widthRatio = (float)availableWidth / tempLayoutWidth;
+            var heightRatio = availableHeight / tempLayoutHeight;
+            var widthRatio = availableWidth / tempLayoutWidth;
             // FitToParent takes the smaller ratio so the whole preview fits the space; other modes take
             // the larger, so the surface fills the space and overflows on one side. For example, a
             // 1280x720 preview in portrait is 720x1280; in 1080x1800 the ratios are 1.40625 and

@@ -12,9 +12,7 @@ namespace TalvoLin.Droid.CameraHelper
 		public static int DpToPixels(this int dp, Android.Content.Context context)
 		{
 			var metrics = context.Resources.DisplayMetrics;
-			float fpixels = TypedValue.ApplyDimension(ComplexUnitType.Dip, dp, metrics);
-			int pixels = (int)fpixels;
-			return pixels;
+			return (int)TypedValue.ApplyDimension(ComplexUnitType.Dip, dp, metrics);
 		}
 	}
 

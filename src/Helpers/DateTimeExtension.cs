@@ -46,20 +46,18 @@ namespace TalvoLin.Droid.Helpers
 
         public static DateTime GetGmtDateTime()
         {
-            TimeZoneInfo Tzlocation;
             // "GMT Standard Time" is the Windows id for UK time, so the result follows summer time
             // (GMT+1). The id must be resolvable on the device, or TimeZoneNotFoundException is
             // thrown.
-            Tzlocation = TimeZoneInfo.FindSystemTimeZoneById("GMT Standard Time");
-            DateTime DTlocation = TimeZoneInfo.ConvertTimeFromUtc(DateTime.UtcNow, Tzlocation);
-            return DTlocation;
+            TimeZoneInfo timeZone = TimeZoneInfo.FindSystemTimeZoneById("GMT Standard Time");
+            DateTime ukTime = TimeZoneInfo.ConvertTimeFromUtc(DateTime.UtcNow, timeZone);
+            return ukTime;
         }
 
         public static StartEnd GetTodayWithStartEnd()
         {
-            TimeZoneInfo Tzlocation;
-            Tzlocation = TimeZoneInfo.FindSystemTimeZoneById("GMT Standard Time");
-            DateTime DTlocation = TimeZoneInfo.ConvertTimeFromUtc(DateTime.UtcNow, Tzlocation);
+            TimeZoneInfo timeZone = TimeZoneInfo.FindSystemTimeZoneById("GMT Standard Time");
+            DateTime ukTime = TimeZoneInfo.ConvertTimeFromUtc(DateTime.UtcNow, timeZone);
 
             // Covers the device's local today, from midnight up to the last tick before the next
             // midnight.

@@ -124,9 +124,9 @@ namespace TalvoLin.Droid.Helpers
         public static byte[] ResizeImage(byte[] imageData, float width, float height, int compression)
         {
             // Load the bitmap             
-            global::Android.Graphics.BitmapFactory.Options options = new global::Android.Graphics.BitmapFactory.Options();
+            BitmapFactory.Options options = new BitmapFactory.Options();
             options.InPurgeable = true; // Tell to gc that whether it needs free memory, the Bitmap can be cleared  
-            Bitmap originalImage = Android.Graphics.BitmapFactory.DecodeByteArray(imageData, 0, imageData.Length, options);
+            Bitmap originalImage = BitmapFactory.DecodeByteArray(imageData, 0, imageData.Length, options);
 
             float newHeight = 0;
             float newWidth = 0;
