@@ -46,17 +46,16 @@ namespace TalvoLin.Droid.Helpers
 
         public static DateTime GetGmtDateTime()
         {
-            // "GMT Standard Time" is the Windows id for UK time, so the result follows summer time
-            // (GMT+1). The id must be resolvable on the device, or TimeZoneNotFoundException is
-            // thrown.
-            TimeZoneInfo timeZone = TimeZoneInfo.FindSystemTimeZoneById("GMT Standard Time");
+            // UK time, so the result follows summer time (GMT+1). The zone ID is the one Android's
+            // zone database knows, as in LocalData.GetGMTDateTime.
+            TimeZoneInfo timeZone = TimeZoneInfo.FindSystemTimeZoneById("Europe/London");
             DateTime ukTime = TimeZoneInfo.ConvertTimeFromUtc(DateTime.UtcNow, timeZone);
             return ukTime;
         }
 
         public static StartEnd GetTodayWithStartEnd()
         {
-            TimeZoneInfo timeZone = TimeZoneInfo.FindSystemTimeZoneById("GMT Standard Time");
+            TimeZoneInfo timeZone = TimeZoneInfo.FindSystemTimeZoneById("Europe/London");
             DateTime ukTime = TimeZoneInfo.ConvertTimeFromUtc(DateTime.UtcNow, timeZone);
 
             // Covers the device's local today, from midnight up to the last tick before the next
